@@ -6,7 +6,7 @@ using Microsoft.Win32;
 using System.Windows.Controls;
 using System.Data.OleDb;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Context;
+using System.Runtime.Remoting.Contexts;
 namespace httptool
 {
     /// <summary>
