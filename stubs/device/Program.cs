@@ -49,6 +49,16 @@ namespace device
             send(reply.ToJsonString());
         }
 
+        // A count object, then each item on its own.
+        static void sendall(string countname, JsonArray items)
+        {
+            send(new JsonObject { [countname] = items.Count });
+            foreach (JsonNode item in items)
+            {
+                send(item);
+            }
+        }
+
         static void answer(string line)
         {
             send(line);
@@ -81,20 +91,10 @@ namespace device
                     send(state["errors"]);
                     break;
                 case "ScanWifiList":
-                    JsonArray networks = state["networks"].AsArray();
-                    send(new JsonObject { ["WiFi_List_Sum"] = networks.Count });
-                    foreach (JsonNode network in networks)
-                    {
-                        send(network);
-                    }
+                    sendall("WiFi_List_Sum", state["networks"].AsArray());
                     break;
                 case "ReadData":
-                    JsonArray readings = state["readings"].AsArray();
-                    send(new JsonObject { ["save_data_sum"] = readings.Count });
-                    foreach (JsonNode reading in readings)
-                    {
-                        send(reading);
-                    }
+                    sendall("save_data_sum", state["readings"].AsArray());
                     break;
                 case "SetupWifi":
                     send(new JsonObject { ["ack"] = "SetupWifi" });
