@@ -213,7 +213,6 @@ namespace obrovik
             {
                 commandtype = 1;
                 tmpinit();
-                clrwifilist();
                 sp.ReadTimeout = 5000;
                 if (str == null || str.Length == 0)
                 {
@@ -222,6 +221,7 @@ namespace obrovik
                 portindex = 0;
                 while (portindex < str.Length)
                 {
+                    clrwifilist(); //每个串口的wifi列表单独收集
                     sp.PortName = str[portindex];
                     sp.Open();
                     sp.WriteLine("{\"command\":\"ScanWifiList\"}\r\n");  //写入要操作的命令//
