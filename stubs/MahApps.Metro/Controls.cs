@@ -60,8 +60,7 @@ namespace MahApps.Metro.Controls
         public Flyout()
         {
             Visibility = Visibility.Collapsed;
-            HorizontalAlignment = HorizontalAlignment.Left;
-            VerticalAlignment = VerticalAlignment.Stretch;
+            place(Position);
         }
 
         public bool IsOpen
@@ -81,14 +80,17 @@ namespace MahApps.Metro.Controls
             ((Flyout)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        // A flyout lies along the edge that Position names.
         private static void onpositionchanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            Flyout flyout = (Flyout)d;
-            Position position = (Position)e.NewValue;
-            flyout.HorizontalAlignment = position == Position.Left ? HorizontalAlignment.Left
+            ((Flyout)d).place((Position)e.NewValue);
+        }
+
+        // A flyout lies along the edge that Position names.
+        private void place(Position position)
+        {
+            HorizontalAlignment = position == Position.Left ? HorizontalAlignment.Left
                 : position == Position.Right ? HorizontalAlignment.Right : HorizontalAlignment.Stretch;
-            flyout.VerticalAlignment = position == Position.Top ? VerticalAlignment.Top
+            VerticalAlignment = position == Position.Top ? VerticalAlignment.Top
                 : position == Position.Bottom ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
         }
     }
