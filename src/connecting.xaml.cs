@@ -59,22 +59,23 @@ namespace obrovik
             operatedevice.instance.getwifilist();
             backgroundWorker.ReportProgress(5);
 
-            // Only when isconnectnet is "1" are the cloud channel details fetched. Otherwise the
-            // dictionary is left as the device steps filled it.
+            Dictionary<string, Dictionary<string, string>>.KeyCollection keys = operatedevice.instance.dic.Keys;
+            // Defaults are set for every device, online or not, so a device that is offline, skipped
+            // or whose lookup fails still has these keys with blank or zero values.
+            foreach (string k in keys)
+            {
+                operatedevice.instance.dic[k]["pname"] = "";
+                operatedevice.instance.dic[k]["lasttime"] = "";
+                operatedevice.instance.dic[k]["usage"] = "0";
+                operatedevice.instance.dic[k]["traffic_out"] = "0";
+                operatedevice.instance.dic[k]["channel_icon"] = "";
+            }
+
+            // Only when isconnectnet is "1" are the cloud channel details fetched.
             if ("1".Equals(parentform.isconnectnet))
             {
-                Dictionary<string, Dictionary<string, string>>.KeyCollection keys = operatedevice.instance.dic.Keys;
-
                 foreach (string k in keys)
                 {
-                    // Defaults are reset before the lookup, so a device that is skipped or whose
-                    // lookup fails still has these keys with blank or zero values.
-                    operatedevice.instance.dic[k]["pname"] = "";
-                    operatedevice.instance.dic[k]["lasttime"] = "";
-                    operatedevice.instance.dic[k]["usage"] = "0";
-                    operatedevice.instance.dic[k]["traffic_out"] = "0";
-                    operatedevice.instance.dic[k]["channel_icon"] = "";
-
                     string channelidtxt = ((string)JObject.Parse(operatedevice.instance.dic[k]["ReadProduct"])["CHANNEL_ID"]);
                     // A device with no channel id, or one containing '?', is skipped and keeps the
                     // defaults. A '?' would otherwise break the query string built below.
