@@ -1,7 +1,7 @@
 // Stand-in for the serial sensor device that obrovik reads (the real one can't be had here).
 // It answers one JSON command a line on the serial port named on its command line, from the state
 // in a JSON file: it echoes the command, then writes each reply object on its own, with a pause
-// between writes so that each arrives as its own chunk.
+// between writes so that each arrives as its own chunk. ClearData alone is answered with nothing.
 using System;
 using System.IO;
 using System.IO.Ports;
@@ -61,7 +61,6 @@ namespace device
 
         static void answer(string line)
         {
-            send(line);
             JsonObject command;
             try
             {
@@ -69,9 +68,18 @@ namespace device
             }
             catch (JsonException)
             {
+                send(line);
                 return;
             }
             Console.WriteLine(line);
+            // The program closes the port right after ClearData and reads no answer, so none is
+            // written, not even the echo: it would be read as the start of the next reply.
+            if ((string)command["command"] == "ClearData")
+            {
+                state["readings"] = new JsonArray();
+                return;
+            }
+            send(line);
             switch ((string)command["command"])
             {
                 case "ReadProduct":
@@ -114,10 +122,6 @@ namespace device
                     break;
                 case "DeviceActivate":
                     send(new JsonObject { ["code"] = activate((string)command["ActivateData"]) ? "0" : "1" });
-                    break;
-                case "ClearData":
-                    state["readings"] = new JsonArray();
-                    send(new JsonObject { ["code"] = "0" });
                     break;
             }
         }
