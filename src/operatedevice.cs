@@ -45,8 +45,16 @@ namespace obrovik
             totalcount = 0;
             sb.Clear();
         }
+        private void releasesp() //关闭上一条命令没等到应答而开着的串口，复位命令状态
+        {
+            sp.Close();
+            commandtype = 0;
+            returnjsonstr = "";
+            returnsplitindex = 0;
+        }
         public void initsp() //初始化参数
         {
+            sp.Close(); //上一条命令没有应答时串口还开着
             devicestr = new List<string>();
             projsonlist = new List<string>();
             portindex = 0;
@@ -116,9 +124,16 @@ namespace obrovik
                 while (portindex < str.Length)
                 {
                     sp.PortName = str[portindex];
-                    sp.Open();
-                    sp.WriteLine("{\"command\":\"ReadProduct\"}");  //写入要操作的命令//
-                    System.Threading.Thread.Sleep(1000); //线程睡眠1000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    try
+                    {
+                        sp.Open();
+                        sp.WriteLine("{\"command\":\"ReadProduct\"}");  //写入要操作的命令//
+                        System.Threading.Thread.Sleep(1000); //线程睡眠1000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    }
+                    catch (Exception)
+                    {
+                        //串口被占用或无法访问时跳过它，继续扫描下一个串口
+                    }
                     sp.Close();//关闭串口，当数据收到之后，就直接关闭串口，避免串口打开时间过长。
                     returnjsonstr = "";
                     returnsplitindex = 0;
@@ -151,9 +166,16 @@ namespace obrovik
                 while (portindex < str.Length)
                 {
                     sp.PortName = str[portindex];
-                    sp.Open();
-                    sp.WriteLine("{\"command\":\"GetLastError\"}\r\n");  //写入要操作的命令//
-                    System.Threading.Thread.Sleep(1000); //线程睡眠1000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    try
+                    {
+                        sp.Open();
+                        sp.WriteLine("{\"command\":\"GetLastError\"}\r\n");  //写入要操作的命令//
+                        System.Threading.Thread.Sleep(1000); //线程睡眠1000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    }
+                    catch (Exception)
+                    {
+                        //串口被占用或无法访问时跳过它，继续扫描下一个串口
+                    }
                     sp.Close();//关闭串口，当数据收到之后，就直接关闭串口，避免串口打开时间过长。
                     returnjsonstr = "";
                     returnsplitindex = 0;
@@ -186,9 +208,16 @@ namespace obrovik
                 while (portindex < str.Length)
                 {
                     sp.PortName = str[portindex];
-                    sp.Open();
-                    sp.WriteLine("{\"command\":\"ReadWifi\"}\r\n");  //写入要操作的命令//
-                    System.Threading.Thread.Sleep(1000); //线程睡眠1000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    try
+                    {
+                        sp.Open();
+                        sp.WriteLine("{\"command\":\"ReadWifi\"}\r\n");  //写入要操作的命令//
+                        System.Threading.Thread.Sleep(1000); //线程睡眠1000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    }
+                    catch (Exception)
+                    {
+                        //串口被占用或无法访问时跳过它，继续扫描下一个串口
+                    }
                     sp.Close();//关闭串口，当数据收到之后，就直接关闭串口，避免串口打开时间过长。
                     returnjsonstr = "";
                     returnsplitindex = 0;
@@ -223,11 +252,18 @@ namespace obrovik
                 {
                     clrwifilist(); //每个串口的wifi列表单独收集
                     sp.PortName = str[portindex];
-                    sp.Open();
-                    sp.WriteLine("{\"command\":\"ScanWifiList\"}\r\n");  //写入要操作的命令//
-                    System.Threading.Thread.Sleep(5000); //线程睡眠5000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    try
+                    {
+                        sp.Open();
+                        sp.WriteLine("{\"command\":\"ScanWifiList\"}\r\n");  //写入要操作的命令//
+                        System.Threading.Thread.Sleep(5000); //线程睡眠5000毫秒,只有睡眠完成之后，数据才能送达给recv保存在缓存中。
+                    }
+                    catch (Exception)
+                    {
+                        //串口被占用或无法访问时跳过它，继续扫描下一个串口
+                    }
                     sp.Close();//关闭串口，当数据收到之后，就直接关闭串口，避免串口打开时间过长。
-                    if (returnsplitindex == 2 && totalcount == 0)
+                    if ((returnsplitindex == 2 && totalcount == 0) || totalcount == 2) //设备周围没有wifi时也记下这个设备
                     {
                         devicestr.Add(str[portindex]);
                         projsonlist.Add("");
@@ -252,6 +288,7 @@ namespace obrovik
         }
         public void writeWIFI(string ssid, string password, string type, string portstr)//设置设备网络
         {
+            releasesp();
             commandtype = 5;
             projsonlist.Clear();
             portindex = -1;
@@ -261,6 +298,7 @@ namespace obrovik
         }
         public string writeActivateData(string data, string portstr) //设置设备激活数据
         {
+            releasesp();
             commandtype = 4;
             projsonlist.Clear();
             portindex = -1;
@@ -274,6 +312,7 @@ namespace obrovik
         }
         public void clearData(string portstr )//擦除设备数据
         {
+            releasesp();
             commandtype = 100;
             projsonlist.Clear();
             portindex = -1;
@@ -287,6 +326,7 @@ namespace obrovik
         {
             try
             {
+                releasesp();
                 commandtype = 2;
                 clrwifilist();
                 sp.ReadTimeout = 1000;
@@ -299,7 +339,7 @@ namespace obrovik
             }
             catch (Exception ex)
             {
-
+                return false; //串口打不开，不会有导出
             }
             return true;
         }
@@ -307,6 +347,7 @@ namespace obrovik
         {
             try
             {
+                releasesp();
                 commandtype = 3;
                 clrwifilist();
                 sp.ReadTimeout = 1000;
@@ -316,7 +357,7 @@ namespace obrovik
             }
             catch (Exception ex)
             {
-
+                return false; //串口打不开，不会有数据
             }
             return true;
         }
@@ -425,37 +466,43 @@ namespace obrovik
                         {
                             string exportstr = "dataexport" + System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".csv";
                             StreamWriter mySw = new StreamWriter(System.IO.Path.Combine(odpathstr, exportstr), false, System.Text.Encoding.UTF8);
-                            string fieldtitle = "时间," + dic[expportstr]["field1"] + "," + dic[expportstr]["field2"] + "," + dic[expportstr]["field3"] + "," + dic[expportstr]["field4"] + "," + dic[expportstr]["field5"] + "," + dic[expportstr]["field6"] + "," + dic[expportstr]["field7"] + "," + dic[expportstr]["field8"] + "," + dic[expportstr]["field9"] + "," + dic[expportstr]["field10"];
-                            mySw.WriteLine(fieldtitle);
-                            string divstr = ",";
-                            int index = 1;
-                            foreach (string a in sb.ToString().Split(new char[] { '}' }))
+                            try
                             {
-                                string linestr = "";
-                                string stra = Regex.Replace(a.Trim(), "[{\"\r\n\t]", "");
-                                if (!"".Equals(stra))
+                                string fieldtitle = "时间," + dic[expportstr]["field1"] + "," + dic[expportstr]["field2"] + "," + dic[expportstr]["field3"] + "," + dic[expportstr]["field4"] + "," + dic[expportstr]["field5"] + "," + dic[expportstr]["field6"] + "," + dic[expportstr]["field7"] + "," + dic[expportstr]["field8"] + "," + dic[expportstr]["field9"] + "," + dic[expportstr]["field10"];
+                                mySw.WriteLine(fieldtitle);
+                                string divstr = ",";
+                                int index = 1;
+                                foreach (string a in sb.ToString().Split(new char[] { '}' }))
                                 {
-                                    string[] arr = stra.Split(',');
-                                    string timestr = Regex.Replace(arr[0].Substring(11), "[TZ]", " ").TrimEnd(' ');
-                                    DateTime DT = new DateTime();
-                                    try
+                                    string linestr = "";
+                                    string stra = Regex.Replace(a.Trim(), "[{\"\r\n\t]", "");
+                                    if (!"".Equals(stra))
                                     {
-                                        DT = Convert.ToDateTime(timestr).AddHours(Convert.ToInt32(8));
+                                        string[] arr = stra.Split(',');
+                                        string timestr = Regex.Replace(arr[0].Substring(11), "[TZ]", " ").TrimEnd(' ');
+                                        DateTime DT = new DateTime();
+                                        try
+                                        {
+                                            DT = Convert.ToDateTime(timestr).AddHours(Convert.ToInt32(8));
+                                        }
+                                        catch (Exception)
+                                        {
+                                        }
+                                        linestr = linestr + DT + divstr;
+                                        string[] tmparr = arr[1].Split(':');
+                                        int fieldindex = Convert.ToInt32(tmparr[0].Substring(5));
+                                        string[] tmparr1 = new string[10];
+                                        tmparr1[fieldindex - 1] = tmparr[1];
+                                        linestr += string.Join(",", tmparr1);
+                                        mySw.WriteLine(linestr);
+                                        index++;
                                     }
-                                    catch (Exception)
-                                    {
-                                    }
-                                    linestr = linestr + DT + divstr;
-                                    string[] tmparr = arr[1].Split(':');
-                                    int fieldindex = Convert.ToInt32(tmparr[0].Substring(5));
-                                    string[] tmparr1 = new string[10];
-                                    tmparr1[fieldindex - 1] = tmparr[1];
-                                    linestr += string.Join(",", tmparr1);
-                                    mySw.WriteLine(linestr);
-                                    index++;
                                 }
                             }
-                            mySw.Close();
+                            finally
+                            {
+                                mySw.Close(); //写入出错时也关闭文件
+                            }
                             sp.Close();
                             commandtype = 0;
                             returnjsonstr = "";
@@ -739,6 +786,16 @@ namespace obrovik
             }
             catch (Exception ex)
             {
+                //应答不完整或无法解析：释放等待应答的命令，设置wifi按失败回调
+                if (commandtype == 5)
+                {
+                    releasesp();
+                    this.parentform.newconsolepage.completesetwifi("");
+                }
+                else if (commandtype == 2 || commandtype == 3)
+                {
+                    releasesp();
+                }
             }
         }
         #endregion

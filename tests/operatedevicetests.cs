@@ -55,6 +55,19 @@ namespace obrovik.Tests
         }
 
         [Fact]
+        public void aportthatcannotbeopenedisskippedandthescangoeson()
+        {
+            using (pty b = new pty())
+            {
+                scanports(b);
+                operatedevice.instance.str = new[] { "/dev/obrovik-no-such-port", b.path };
+                Assert.False(operatedevice.instance.checkPort());
+                Assert.Equal("{\"command\":\"ReadProduct\"}\n", b.received());
+                Assert.False(port.IsOpen);
+            }
+        }
+
+        [Fact]
         public void writewifisendssetupwifiasvalidjson()
         {
             using (pty a = new pty())
@@ -80,11 +93,14 @@ namespace obrovik.Tests
                 scanports(a, b);
                 operatedevice.instance.exportcsv("/tmp", b.path);
                 port.Close();
+                // No reply comes, so the port stays open until the next command closes it.
                 operatedevice.instance.readdata(b.path);
-                port.Close();
                 operatedevice.instance.clearData(b.path);
                 Assert.Equal("{\"command\":\"ReadData\"}\r\n\n{\"command\":\"ReadData\"}\r\n\n{\"command\":\"ClearData\"}\r\n\n", b.received());
                 Assert.Equal("", a.received(200));
+                // A port that can't be opened gives no export and no data.
+                Assert.False(operatedevice.instance.exportcsv("/tmp", "/dev/obrovik-no-such-port"));
+                Assert.False(operatedevice.instance.readdata("/dev/obrovik-no-such-port"));
 
                 // With no reply there is no result to return.
                 Assert.Throws<ArgumentOutOfRangeException>(() => operatedevice.instance.writeActivateData("{\\\"result\\\":\\\"success\\\"}", a.path));
