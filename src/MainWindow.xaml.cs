@@ -60,7 +60,7 @@ namespace obrovik
                     if("1".Equals(isconnectnet))
                     {
                         string loginresult = httptool.httptool.httpget(httptool.httptool.domainstr + "accounts/login?username="
-                        + appconfigtool.GetSettingString("username") + "&password=" + appconfigtool.GetSettingString("password"), "");
+                        + Uri.EscapeDataString(appconfigtool.GetSettingString("username")) + "&password=" + Uri.EscapeDataString(appconfigtool.GetSettingString("password")), "");
                         var resultobj = JObject.Parse(loginresult);
                         //用户名密码正确
                         if ("success".Equals((string)resultobj["result"]))
@@ -77,7 +77,8 @@ namespace obrovik
                 }
             }catch(Exception)
             {
-
+                //自动登录失败（无应答或应答无法解析），显示登录页面
+                showlogin();
             }
 
             

@@ -79,7 +79,7 @@ namespace obrovik
                     string channelidtxt = ((string)JObject.Parse(operatedevice.instance.dic[k]["ReadProduct"])["CHANNEL_ID"]);
                     // A device with no channel id, or one containing '?', is skipped and keeps the
                     // defaults. A '?' would otherwise break the query string built below.
-                    if(channelidtxt.Equals(""))
+                    if(string.IsNullOrEmpty(channelidtxt))
                     {
                         continue;
                     }

@@ -77,9 +77,9 @@ namespace obrovik
 
 
 
-                // This title is built but never added to the chart, so titlestr is not shown.
                 Title t = new Title();
                 t.Text = titlestr;
+                chart.Titles.Add(t);
 
                 Axis AxisX = new Axis();
 

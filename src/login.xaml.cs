@@ -106,6 +106,7 @@ namespace obrovik
             Process myP = new Process();
             myP.StartInfo.FileName = "http://console.example/register/";
             myP.Start();
+            myP.Close();
         }
 
         private void gogetpd(object sender, RoutedEventArgs e)
@@ -113,6 +114,7 @@ namespace obrovik
             Process myP = new Process();
             myP.StartInfo.FileName = "http://console.example/register/forget-password.html";
             myP.Start();
+            myP.Close();
         }
         public MainWindow ParentForm
         {

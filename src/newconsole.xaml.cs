@@ -23,8 +23,8 @@ namespace obrovik
         /// </summary>
         private MainWindow parentform;
         /// <summary>
-        /// 2 means the last-error entry has no data-post time, so its row stays hidden when the
-        /// details are expanded. It is never reset to another value.
+        /// 2 means the selected device's last-error entry has no data-post time, so its row stays
+        /// hidden when the details are expanded. Set anew on every device selection.
         /// </summary>
         private int expfsdsta = 0;
         /// <summary>
@@ -176,7 +176,7 @@ namespace obrovik
             // Flyout 1 is toggled when the device has no usable CHANNEL_ID (empty or containing
             // "?"), and closed otherwise.
             var parentForm = this.parentform.Flyouts.Items[1] as Flyout;
-            if ("".Equals(channelid) || channelid.IndexOf('?') != -1)
+            if (string.IsNullOrEmpty(channelid) || channelid.IndexOf('?') != -1)
             {
                 if (parentForm == null)
                 {
@@ -254,9 +254,10 @@ namespace obrovik
                 firmware.Content ="";
             }
             lastesttime.Content = operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["lasttime"];
-            // Bytes are scaled to percent of a 2 GiB bar, e.g. 1073741824 bytes gives 50.
-            storagechart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["usage"]) * Convert.ToDouble(100) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(2);
-            downloadschart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["traffic_out"]) * Convert.ToDouble(100) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(2);
+            // Bytes are scaled to percent of a 20 GiB bar, as the labels say, e.g. 1073741824 bytes
+            // gives 5.
+            storagechart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["usage"]) * Convert.ToDouble(100) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(20);
+            downloadschart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["traffic_out"]) * Convert.ToDouble(100) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(20);
             // The label and the bar are computed separately. The label uses humanReadableByteCount
             // on the same byte count.
             storagelabel.Content = humanReadableByteCount(Convert.ToInt64(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["usage"])) + "/20G";
@@ -267,8 +268,11 @@ namespace obrovik
             c_wf_flr.Content = GetNoralTime((String)lasterrorjson["c_wf_flr"]).ToString();
             pt_dt_flr.Content = GetNoralTime((String)lasterrorjson["pt_dt_flr"]).ToString();
             c_srv_flr.Content = GetNoralTime((String)lasterrorjson["c_srv_flr"]).ToString();
-            // Flags are only set to 2 here, never cleared, so a row hidden once stays hidden for
-            // later devices too.
+            // Flags are set for this device alone, so a row hidden for one device shows for the next
+            // device that has the time.
+            expwfesta = 0;
+            expfsdsta = 0;
+            expcsfsta = 0;
             if(lasterrorjson["c_wf_flr"]==null){
                  expwfesta = 2;
             }
@@ -332,11 +336,6 @@ namespace obrovik
                 MessageBox.Show((this.TryFindResource("newconsole2")) as string);
                 return;
             }
-            if ("".Equals(wifipd.Text))
-            {
-                MessageBox.Show((this.TryFindResource("newconsole3")) as string);
-                return;
-            }
             // The two password boxes are synced from whichever one is visible, so either box can
             // be read afterwards.
             if (wifipdeye)
@@ -346,6 +345,11 @@ namespace obrovik
             else
             {
                 wifipd.Text = wifipdpd.Password;
+            }
+            if ("".Equals(wifipd.Text))
+            {
+                MessageBox.Show((this.TryFindResource("newconsole3")) as string);
+                return;
             }
             // Uses the same "type: content" split as when the security type was selected, giving
             // "OPEN", "WEP" or "WPA".
@@ -373,8 +377,12 @@ namespace obrovik
                 return;
             string foldPath = dialog.SelectedPath.Trim();
             textBlock.Text = foldPath + (this.TryFindResource("newconsole6"));
-            // The export finishes later and reports back through completeexpcsv.
-            operatedevice.instance.exportcsv(foldPath, operatedevice.instance.devicestr[listBox.SelectedIndex]);
+            // The export finishes later and reports back through completeexpcsv. false means the
+            // device's port could not be opened, so nothing will report back.
+            if (!operatedevice.instance.exportcsv(foldPath, operatedevice.instance.devicestr[listBox.SelectedIndex]))
+            {
+                textBlock.Text = (this.TryFindResource("newconsole23")) as string;
+            }
         }
         /// <summary>
         /// 导出完成回调
@@ -414,9 +422,9 @@ namespace obrovik
                       String[] wifitypetemp = wifitype.SelectedItem.ToString().Split(':');
                       ((DataRowView)wifissid.Items[0]).Row["name"] = ((DataRowView)wifissid.SelectedItem).Row["value"].ToString() + " | " + this.TryFindResource("current") + " | " + wifitypetemp[1].Trim();
                       ((DataRowView)wifissid.Items[0]).Row["value"] = ((DataRowView)wifissid.SelectedItem).Row["value"].ToString();
-                      // The JSON is built by concatenation, so an SSID or password containing a
-                      // quote produces text JObject.Parse cannot read later.
-                      operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["ReadWifi"] = "{\"SSID\":\"" + ((DataRowView)wifissid.SelectedItem).Row["value"].ToString() + "\",\"password\":\"" + wifipd.Text + "\",\"type\":\"" + wifitypetemp[1].Trim() + "\"}";
+                      // Each value is written as a JSON string, so a quote or backslash in the SSID
+                      // or password is escaped and JObject.Parse reads it back.
+                      operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["ReadWifi"] = "{\"SSID\":" + JsonConvert.ToString(((DataRowView)wifissid.SelectedItem).Row["value"].ToString()) + ",\"password\":" + JsonConvert.ToString(wifipd.Text) + ",\"type\":" + JsonConvert.ToString(wifitypetemp[1].Trim()) + "}";
                   }
                   else
                   {
@@ -544,7 +552,7 @@ namespace obrovik
                     };
                     // The same "empty or contains ?" test as on selection decides that no channel
                     // is bound.
-                    if (((String)json["CHANNEL_ID"]).IndexOf('?') != -1 || "".Equals((String)json["CHANNEL_ID"]))
+                    if (string.IsNullOrEmpty((String)json["CHANNEL_ID"]) || ((String)json["CHANNEL_ID"]).IndexOf('?') != -1)
                     {
                         channelid.Content = (this.TryFindResource("newconsole13")) as string;
                     }
@@ -721,7 +729,11 @@ namespace obrovik
             // Shows the waiting text. The data arrives later and openchartwindow clears it.
             dataseetip.Content = (this.TryFindResource("newconsole6")) as string;
             // The reply is gathered in operatedevice.instance.sb, which openchartwindow parses.
-            operatedevice.instance.readdata(operatedevice.instance.devicestr[listBox.SelectedIndex]);
+            // false means the device's port could not be opened.
+            if (!operatedevice.instance.readdata(operatedevice.instance.devicestr[listBox.SelectedIndex]))
+            {
+                dataseetip.Content = (this.TryFindResource("newconsole23")) as string;
+            }
         }
         /// <summary>
         /// 清除设备数据事件

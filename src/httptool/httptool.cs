@@ -137,7 +137,7 @@ namespace httptool
                 stream.Close();
                 return returnString;
             }
-            catch (WebException)
+            catch (WebException ex)
             {
                 if (streamreader != null)
                 {
@@ -148,7 +148,12 @@ namespace httptool
                     stream.Close();
                 }
                 // Unlike httpget, POST returns the literal "WebException" for every WebException
-                // and discards any error body.
+                // and discards any error body; the error response is closed so its connection is
+                // freed.
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
                 return "WebException";
             }
             catch (Exception)
@@ -184,7 +189,8 @@ namespace httptool
                 // Picture requests also replace the shared cookie, so loading an image can change
                 // the session used by later calls.
                 cookie = response.Headers.Get("Set-Cookie");
-                pic.Source = System.Windows.Media.Imaging.BitmapFrame.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.Default);
+                // OnLoad decodes the picture now, as the stream is closed right after.
+                pic.Source = System.Windows.Media.Imaging.BitmapFrame.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
                 stream.Close();
                 return stream;
             }

@@ -1,5 +1,5 @@
 // Stand-in for the Visifire charting library (not served by any registry here): a chart that holds
-// the axes, series and points it is given and draws nothing.
+// the titles, axes, series and points it is given and draws nothing.
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 
@@ -29,6 +29,7 @@ namespace Visifire.Charts
     {
         public bool ScrollingEnabled { get; set; }
         public bool View3D { get; set; }
+        public Collection<Title> Titles { get; } = new Collection<Title>();
         public Collection<Axis> AxesX { get; } = new Collection<Axis>();
         public Collection<Axis> AxesY { get; } = new Collection<Axis>();
         public Collection<DataSeries> Series { get; } = new Collection<DataSeries>();
