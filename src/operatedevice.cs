@@ -45,7 +45,7 @@ namespace obrovik
             totalcount = 0;
             sb.Clear();
         }
-        private void releasesp() //关闭上一条命令没等到应答而开着的串口，复位命令状态
+        private void releasesp() //关闭还开着的串口（命令没等到应答，或应答无法解析），复位命令状态
         {
             sp.Close();
             commandtype = 0;
