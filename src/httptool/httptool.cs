@@ -2,11 +2,8 @@ using System;
 using System.Windows;
 using System.Net;
 using System.IO;
-using Microsoft.Win32;
 using System.Windows.Controls;
-using System.Data.OleDb;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Contexts;
 namespace httptool
 {
     /// <summary>
