@@ -256,8 +256,8 @@ namespace obrovik
             lastesttime.Content = operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["lasttime"];
             // Bytes are scaled to percent of a 20 GiB bar, as the labels say, e.g. 1073741824 bytes
             // gives 5.
-            storagechart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["usage"]) * Convert.ToDouble(100) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(20);
-            downloadschart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["traffic_out"]) * Convert.ToDouble(100) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(1024) / Convert.ToDouble(20);
+            storagechart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["usage"]) * 100 / 1024 / 1024 / 1024 / 20;
+            downloadschart.Value = Convert.ToDouble(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["traffic_out"]) * 100 / 1024 / 1024 / 1024 / 20;
             // The label and the bar are computed separately. The label uses humanReadableByteCount
             // on the same byte count.
             storagelabel.Content = humanReadableByteCount(Convert.ToInt64(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["usage"])) + "/20G";

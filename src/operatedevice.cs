@@ -483,7 +483,7 @@ namespace obrovik
                                         DateTime DT = new DateTime();
                                         try
                                         {
-                                            DT = Convert.ToDateTime(timestr).AddHours(Convert.ToInt32(8));
+                                            DT = Convert.ToDateTime(timestr).AddHours(8);
                                         }
                                         catch (Exception)
                                         {
