@@ -208,10 +208,8 @@ namespace obrovik
             {
                 r[0] = (String)wifijson["SSID"] + " | " + this.TryFindResource("current") + " | " + (String)wifijson["type"];
                 r[1] = (String)wifijson["SSID"];
-                {
-                    wifipd.Text = (String)wifijson["password"];
-                    wifipdpd.Password = (String)wifijson["password"];
-                }
+                wifipd.Text = (String)wifijson["password"];
+                wifipdpd.Password = (String)wifijson["password"];
             }
             dt.Rows.Add(r);
             // A ComboBoxItem's ToString gives "type: content", so the text after ':' is compared
@@ -307,13 +305,12 @@ namespace obrovik
         /// <returns></returns>
         private DateTime GetNoralTime(string now)
         {
-            String unix = now;
             // The epoch is converted to local time first, so the returned time is already local.
             System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)); // 当地时区
             // Appending seven zeros turns Unix seconds into 100 ns ticks, e.g. "60" becomes
             // 600000000 ticks, which is 60 s. A null string becomes "0000000", so it resolves to
             // the epoch. Non-numeric text throws.
-            long lTime = long.Parse(unix + "0000000");
+            long lTime = long.Parse(now + "0000000");
             TimeSpan toNow = new TimeSpan(lTime); 
             return startTime.Add(toNow);
         }
@@ -755,53 +752,53 @@ namespace obrovik
         public void openchartwindow()
         {
             List<KeyValuePair<DateTime, double>> valueList1 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start1 = new DateTime(); ;
-            DateTime end1 = new DateTime(); ;
+            DateTime start1 = new DateTime();
+            DateTime end1 = new DateTime();
             Double min1 = 0;
             Double max1 = 0;
             List<KeyValuePair<DateTime, double>> valueList2 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start2 = new DateTime(); ;
-            DateTime end2 = new DateTime(); ;
+            DateTime start2 = new DateTime();
+            DateTime end2 = new DateTime();
             Double min2 = 0;
             Double max2 = 0;
             List<KeyValuePair<DateTime, double>> valueList3 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start3 = new DateTime(); ;
-            DateTime end3 = new DateTime(); ;
+            DateTime start3 = new DateTime();
+            DateTime end3 = new DateTime();
             Double min3 = 0;
             Double max3 = 0;
             List<KeyValuePair<DateTime, double>> valueList4 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start4 = new DateTime(); ;
-            DateTime end4 = new DateTime(); ;
+            DateTime start4 = new DateTime();
+            DateTime end4 = new DateTime();
             Double min4 = 0;
             Double max4 = 0;
             List<KeyValuePair<DateTime, double>> valueList5 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start5 = new DateTime(); ;
-            DateTime end5 = new DateTime(); ;
+            DateTime start5 = new DateTime();
+            DateTime end5 = new DateTime();
             Double min5 = 0;
             Double max5 = 0;
             List<KeyValuePair<DateTime, double>> valueList6 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start6 = new DateTime(); ;
-            DateTime end6 = new DateTime(); ;
+            DateTime start6 = new DateTime();
+            DateTime end6 = new DateTime();
             Double min6 = 0;
             Double max6 = 0;
             List<KeyValuePair<DateTime, double>> valueList7 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start7 = new DateTime(); ;
-            DateTime end7 = new DateTime(); ;
+            DateTime start7 = new DateTime();
+            DateTime end7 = new DateTime();
             Double min7 = 0;
             Double max7 = 0;
             List<KeyValuePair<DateTime, double>> valueList8 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start8 = new DateTime(); ;
-            DateTime end8 = new DateTime(); ;
+            DateTime start8 = new DateTime();
+            DateTime end8 = new DateTime();
             Double min8 = 0;
             Double max8 = 0;
             List<KeyValuePair<DateTime, double>> valueList9 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start9 = new DateTime(); ;
-            DateTime end9 = new DateTime(); ;
+            DateTime start9 = new DateTime();
+            DateTime end9 = new DateTime();
             Double min9 = 0;
             Double max9 = 0;
             List<KeyValuePair<DateTime, double>> valueList10 = new List<KeyValuePair<DateTime, double>>();
-            DateTime start10 = new DateTime(); ;
-            DateTime end10 = new DateTime(); ;
+            DateTime start10 = new DateTime();
+            DateTime end10 = new DateTime();
             Double min10 = 0;
             Double max10 = 0;
             int count1 = 0;
@@ -819,20 +816,18 @@ namespace obrovik
             String[] strall = operatedevice.instance.sb.ToString().Split('}');
             foreach (String ts in strall)
             {
-                String tempstr = "";
                 String tempsstr = Regex.Replace(ts.Trim(), "[{\"\r\n\t]", "");
                 if ("".Equals(tempsstr))
                 {
                     continue;
                 }
                 String[] s1 = tempsstr.Split(',');
-                // The first 11 characters of the first part are skipped as a fixed-width prefix
-                // before the timestamp.
-                tempstr += s1[0].Substring(11);
                 String[] s2 = s1[1].Split(':');
                 // The second part is "fieldN:value". Skipping 5 characters leaves N, and only 1 to
                 // 10 are charted.
                 int fieldnum = Convert.ToInt32(s2[0].Substring(5));
+                // The first 11 characters of the first part are skipped as a fixed-width prefix
+                // before the timestamp.
                 // 'T' and 'Z' become spaces so Convert.ToDateTime accepts the ISO form, and the
                 // time is shifted forward 8 hours. Unparsable dates skip the record.
                 String tempdate = (Regex.Replace(s1[0].Substring(11), "[TZ]", " ")).TrimEnd(' ');
@@ -845,9 +840,7 @@ namespace obrovik
                 {
                     continue;
                 }
-                // The multiplier is 1, so values are charted unscaled.
-                double d = 1;
-                double a11 = Double.Parse(s2[1]) * d;
+                double a11 = Double.Parse(s2[1]);
                 KeyValuePair<DateTime, double> dou = new KeyValuePair<DateTime, double>(dt, a11);
                 switch (fieldnum)
                 {
@@ -860,17 +853,17 @@ namespace obrovik
                             if (count1 == 0)
                             {
                                 start1 = dt;
-                                min1 = Double.Parse(s2[1]) * d;
-                                max1 = Double.Parse(s2[1]) * d;
+                                min1 = Double.Parse(s2[1]);
+                                max1 = Double.Parse(s2[1]);
                             }
                             end1 = dt;
                             if (a11 < min1)
                             {
-                                min1 = Double.Parse(s2[1]) * d;
+                                min1 = Double.Parse(s2[1]);
                             }
                             if (a11 > max1)
                             {
-                                max1 = Double.Parse(s2[1]) * d;
+                                max1 = Double.Parse(s2[1]);
                             }
                             count1++;
                             break;
@@ -881,17 +874,17 @@ namespace obrovik
                             if (count2 == 0)
                             {
                                 start2 = dt;
-                                min2 = Double.Parse(s2[1]) * d;
-                                max2 = Double.Parse(s2[1]) * d;
+                                min2 = Double.Parse(s2[1]);
+                                max2 = Double.Parse(s2[1]);
                             }
                             end2 = dt;
                             if (a11 < min2)
                             {
-                                min2 = Double.Parse(s2[1]) * d;
+                                min2 = Double.Parse(s2[1]);
                             }
                             if (a11 > max2)
                             {
-                                max2 = Double.Parse(s2[1]) * d;
+                                max2 = Double.Parse(s2[1]);
                             }
                             count2++;
                             break;
@@ -902,17 +895,17 @@ namespace obrovik
                             if (count3 == 0)
                             {
                                 start3 = dt;
-                                min3 = Double.Parse(s2[1]) * d;
-                                max3 = Double.Parse(s2[1]) * d;
+                                min3 = Double.Parse(s2[1]);
+                                max3 = Double.Parse(s2[1]);
                             }
                             end3 = dt;
                             if (a11 < min3)
                             {
-                                min3 = Double.Parse(s2[1]) * d;
+                                min3 = Double.Parse(s2[1]);
                             }
                             if (a11 > max3)
                             {
-                                max3 = Double.Parse(s2[1]) * d;
+                                max3 = Double.Parse(s2[1]);
                             }
                             count3++;
                             break;
@@ -923,17 +916,17 @@ namespace obrovik
                             if (count4 == 0)
                             {
                                 start4 = dt;
-                                min4 = Double.Parse(s2[1]) * d;
-                                max4 = Double.Parse(s2[1]) * d;
+                                min4 = Double.Parse(s2[1]);
+                                max4 = Double.Parse(s2[1]);
                             }
                             end4 = dt;
                             if (a11 < min4)
                             {
-                                min4 = Double.Parse(s2[1]) * d;
+                                min4 = Double.Parse(s2[1]);
                             }
                             if (a11 > max4)
                             {
-                                max4 = Double.Parse(s2[1]) * d;
+                                max4 = Double.Parse(s2[1]);
                             }
                             count4++;
                             break;
@@ -944,17 +937,17 @@ namespace obrovik
                             if (count5 == 0)
                             {
                                 start5 = dt;
-                                min5 = Double.Parse(s2[1]) * d;
-                                max5 = Double.Parse(s2[1]) * d;
+                                min5 = Double.Parse(s2[1]);
+                                max5 = Double.Parse(s2[1]);
                             }
                             end5 = dt;
                             if (a11 < min5)
                             {
-                                min5 = Double.Parse(s2[1]) * d;
+                                min5 = Double.Parse(s2[1]);
                             }
                             if (a11 > max5)
                             {
-                                max5 = Double.Parse(s2[1]) * d;
+                                max5 = Double.Parse(s2[1]);
                             }
                             count5++;
                             break;
@@ -965,17 +958,17 @@ namespace obrovik
                             if (count6 == 0)
                             {
                                 start6 = dt;
-                                min6 = Double.Parse(s2[1]) * d;
-                                max6 = Double.Parse(s2[1]) * d;
+                                min6 = Double.Parse(s2[1]);
+                                max6 = Double.Parse(s2[1]);
                             }
                             end6 = dt;
                             if (a11 < min6)
                             {
-                                min6 = Double.Parse(s2[1]) * d;
+                                min6 = Double.Parse(s2[1]);
                             }
                             if (a11 > max6)
                             {
-                                max6 = Double.Parse(s2[1]) * d;
+                                max6 = Double.Parse(s2[1]);
                             }
                             count6++;
                             break;
@@ -986,17 +979,17 @@ namespace obrovik
                             if (count7 == 0)
                             {
                                 start7 = dt;
-                                min7 = Double.Parse(s2[1]) * d;
-                                max7 = Double.Parse(s2[1]) * d;
+                                min7 = Double.Parse(s2[1]);
+                                max7 = Double.Parse(s2[1]);
                             }
                             end7 = dt;
                             if (a11 < min7)
                             {
-                                min7 = Double.Parse(s2[1]) * d;
+                                min7 = Double.Parse(s2[1]);
                             }
                             if (a11 > max7)
                             {
-                                max7 = Double.Parse(s2[1]) * d;
+                                max7 = Double.Parse(s2[1]);
                             }
                             count7++;
                             break;
@@ -1007,17 +1000,17 @@ namespace obrovik
                             if (count8 == 0)
                             {
                                 start8 = dt;
-                                min8 = Double.Parse(s2[1]) * d;
-                                max8 = Double.Parse(s2[1]) * d;
+                                min8 = Double.Parse(s2[1]);
+                                max8 = Double.Parse(s2[1]);
                             }
                             end8 = dt;
                             if (a11 < min8)
                             {
-                                min8 = Double.Parse(s2[1]) * d;
+                                min8 = Double.Parse(s2[1]);
                             }
                             if (a11 > max8)
                             {
-                                max8 = Double.Parse(s2[1]) * d;
+                                max8 = Double.Parse(s2[1]);
                             }
                             count8++;
                             break;
@@ -1028,17 +1021,17 @@ namespace obrovik
                             if (count9 == 0)
                             {
                                 start9 = dt;
-                                min9 = Double.Parse(s2[1]) * d;
-                                max9 = Double.Parse(s2[1]) * d;
+                                min9 = Double.Parse(s2[1]);
+                                max9 = Double.Parse(s2[1]);
                             }
                             end9 = dt;
                             if (a11 < min9)
                             {
-                                min9 = Double.Parse(s2[1]) * d;
+                                min9 = Double.Parse(s2[1]);
                             }
                             if (a11 > max9)
                             {
-                                max9 = Double.Parse(s2[1]) * d;
+                                max9 = Double.Parse(s2[1]);
                             }
                             count9++;
                             break;
@@ -1049,17 +1042,17 @@ namespace obrovik
                             if (count10 == 0)
                             {
                                 start10 = dt;
-                                min10 = Double.Parse(s2[1]) * d;
-                                max10 = Double.Parse(s2[1]) * d;
+                                min10 = Double.Parse(s2[1]);
+                                max10 = Double.Parse(s2[1]);
                             }
                             end10 = dt;
                             if (a11 < min10)
                             {
-                                min10 = Double.Parse(s2[1]) * d;
+                                min10 = Double.Parse(s2[1]);
                             }
                             if (a11 > max10)
                             {
-                                max10 = Double.Parse(s2[1]) * d;
+                                max10 = Double.Parse(s2[1]);
                             }
                             count10++;
                             break;

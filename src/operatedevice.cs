@@ -470,8 +470,6 @@ namespace obrovik
                             {
                                 string fieldtitle = "时间," + dic[expportstr]["field1"] + "," + dic[expportstr]["field2"] + "," + dic[expportstr]["field3"] + "," + dic[expportstr]["field4"] + "," + dic[expportstr]["field5"] + "," + dic[expportstr]["field6"] + "," + dic[expportstr]["field7"] + "," + dic[expportstr]["field8"] + "," + dic[expportstr]["field9"] + "," + dic[expportstr]["field10"];
                                 mySw.WriteLine(fieldtitle);
-                                string divstr = ",";
-                                int index = 1;
                                 foreach (string a in sb.ToString().Split(new char[] { '}' }))
                                 {
                                     string linestr = "";
@@ -488,14 +486,13 @@ namespace obrovik
                                         catch (Exception)
                                         {
                                         }
-                                        linestr = linestr + DT + divstr;
+                                        linestr = linestr + DT + ",";
                                         string[] tmparr = arr[1].Split(':');
                                         int fieldindex = Convert.ToInt32(tmparr[0].Substring(5));
                                         string[] tmparr1 = new string[10];
                                         tmparr1[fieldindex - 1] = tmparr[1];
                                         linestr += string.Join(",", tmparr1);
                                         mySw.WriteLine(linestr);
-                                        index++;
                                     }
                                 }
                             }
