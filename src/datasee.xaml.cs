@@ -21,7 +21,7 @@ namespace obrovik
         /// Shared state for CreateChart; each setChartN overwrites it before building its chart, so
         /// only the most recent call's values are in effect.
         /// </summary>
-        List<System.Collections.Generic.KeyValuePair<DateTime, double>> dt;
+        List<System.Collections.Generic.KeyValuePair<DateTime, double>> points;
         DateTime start;
         DateTime end;
         double min;
@@ -41,8 +41,8 @@ namespace obrovik
 
 
         /// <summary>
-        /// Builds a line chart from dt using start, end, min and max, so those fields must be set
-        /// first. On any exception it returns the chart as built so far, possibly with no axes or
+        /// Builds a line chart from points using start, end, min and max, so those fields must be
+        /// set first. On any exception it returns the chart as built so far, possibly with no axes or
         /// series.
         /// </summary>
         public Visifire.Charts.Chart CreateChart(String titlestr)
@@ -61,9 +61,10 @@ namespace obrovik
 
 
 
-                // An empty dt gives a series with no points, while the axes are still set from
-                // start, end, min and max. A null dt throws here, and the empty chart is returned.
-                foreach (KeyValuePair<DateTime, double> temp in dt)
+                // An empty points list gives a series with no points, while the axes are still set
+                // from start, end, min and max. A null list throws here, and the empty chart is
+                // returned.
+                foreach (KeyValuePair<DateTime, double> temp in points)
                 {
                     DataPoint dp = new DataPoint();
                     dp.XValue = temp.Key;
@@ -87,33 +88,33 @@ namespace obrovik
                 // The span picks the tick unit. For example, 90 seconds is under 3600, so ticks
                 // fall every 10 minutes. 5000 seconds is under 86400, so ticks fall every 2 hours.
                 // If end is before start the span is negative and falls into the seconds branch.
-                TimeSpan testspan = end - start;
-                double testmax = testspan.TotalSeconds;
-                if (testmax < 60)
+                TimeSpan span = end - start;
+                double spanseconds = span.TotalSeconds;
+                if (spanseconds < 60)
                 {
 
                     AxisX.IntervalType = IntervalTypes.Seconds;
                     AxisX.Interval = 10;
                 }
-                else if (testmax < 60 * 60)
+                else if (spanseconds < 60 * 60)
                 {
 
                     AxisX.IntervalType = IntervalTypes.Minutes;
                     AxisX.Interval = 10;
                 }
-                else if (testmax < 60 * 60 * 24)
+                else if (spanseconds < 60 * 60 * 24)
                 {
 
                     AxisX.IntervalType = IntervalTypes.Hours;
                     AxisX.Interval = 2;
                 }
-                else if (testmax < 60 * 60 * 24 * 30)
+                else if (spanseconds < 60 * 60 * 24 * 30)
                 {
 
                     AxisX.IntervalType = IntervalTypes.Days;
                     AxisX.Interval = 1;
                 }
-                else if (testmax < 60 * 60 * 24 * 365)
+                else if (spanseconds < 60 * 60 * 24 * 365)
                 {
 
                     AxisX.IntervalType = IntervalTypes.Months;
@@ -177,7 +178,7 @@ namespace obrovik
 
                 this.tfield1.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -203,7 +204,7 @@ namespace obrovik
 
                 this.tfield2.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -227,7 +228,7 @@ namespace obrovik
 
                 this.tfield3.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -251,7 +252,7 @@ namespace obrovik
 
                 this.tfield4.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -275,7 +276,7 @@ namespace obrovik
 
                 this.tfield5.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -299,7 +300,7 @@ namespace obrovik
 
                 this.tfield6.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -323,7 +324,7 @@ namespace obrovik
 
                 this.tfield7.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -347,7 +348,7 @@ namespace obrovik
 
                 this.tfield8.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -371,7 +372,7 @@ namespace obrovik
 
                 this.tfield9.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;
@@ -395,7 +396,7 @@ namespace obrovik
 
                 this.tfield10.Header = head;
 
-                this.dt = data;
+                this.points = data;
                 this.start = pstart;
                 this.end = pend;
                 this.min = pmin;

@@ -69,19 +69,19 @@ namespace obrovik
         {
 
             // An empty name from the owner falls back to the stored setting.
-            string username1 = "".Equals(parentform.username) ? appconfigtool.GetSettingString("username") : parentform.username;
-            username.Text = username1;
-            string avatar1 = "".Equals(parentform.avatar) ? appconfigtool.GetSettingString("avatar") : parentform.avatar;
+            string usernametext = "".Equals(parentform.username) ? appconfigtool.GetSettingString("username") : parentform.username;
+            username.Text = usernametext;
+            string avatarurl = "".Equals(parentform.avatar) ? appconfigtool.GetSettingString("avatar") : parentform.avatar;
 
             // The avatar is fetched only when the owner reports a network connection ("1"). The
             // stored value has no scheme, so "http:" is prefixed.
-            if (!"".Equals(avatar1) && "1".Equals(parentform.isconnectnet))
+            if (!"".Equals(avatarurl) && "1".Equals(parentform.isconnectnet))
             {
                 // A bad avatar address or a failed download leaves the default brush without
                 // stopping the load.
                 try
                 {
-                    touxiang.ImageSource = new BitmapImage(new Uri("http:" + avatar1));
+                    touxiang.ImageSource = new BitmapImage(new Uri("http:" + avatarurl));
                 }
                 catch (Exception ie)
                 {
@@ -175,18 +175,18 @@ namespace obrovik
             String channelid = (String)productjson["CHANNEL_ID"];
             // Flyout 1 is toggled when the device has no usable CHANNEL_ID (empty or containing
             // "?"), and closed otherwise.
-            var parentForm = this.parentform.Flyouts.Items[1] as Flyout;
+            var activateflyout = this.parentform.Flyouts.Items[1] as Flyout;
             if (string.IsNullOrEmpty(channelid) || channelid.IndexOf('?') != -1)
             {
-                if (parentForm == null)
+                if (activateflyout == null)
                 {
                     return;
                 }
-                parentForm.IsOpen = !parentForm.IsOpen;
+                activateflyout.IsOpen = !activateflyout.IsOpen;
             }
             else
             {
-                parentForm.IsOpen = false;
+                activateflyout.IsOpen = false;
             }
 
             JObject wifijson = JObject.Parse(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["ReadWifi"]);
@@ -224,12 +224,12 @@ namespace obrovik
             }
             // The scan result is consecutive objects with no separators. Adding a comma after each
             // '}' and wrapping in brackets makes a JSON array, e.g. "{a}{b}" becomes "[{a},{b}]".
-            foreach (JToken tokenn in (JArray)JsonConvert.DeserializeObject("[" + scanwifilist.Replace("}", "},").TrimEnd(',') + "]"))
+            foreach (JToken network in (JArray)JsonConvert.DeserializeObject("[" + scanwifilist.Replace("}", "},").TrimEnd(',') + "]"))
             {
                 r = dt.NewRow();
                 // Shows -(rssi - 10) as a percentage, e.g. rssi -60 gives 70%.
-                r[0] = tokenn["SSID"] + " | " + (-(Convert.ToDouble(tokenn["rssi"]) - 10)) + "% | " + getwifitype(Convert.ToString(tokenn["type"]));
-                r[1] = tokenn["SSID"];
+                r[0] = network["SSID"] + " | " + (-(Convert.ToDouble(network["rssi"]) - 10)) + "% | " + getwifitype(Convert.ToString(network["type"]));
+                r[1] = network["SSID"];
                 dt.Rows.Add(r);
             }
             wifissid.ItemsSource = dt.DefaultView;
@@ -262,10 +262,10 @@ namespace obrovik
             downloadslabel.Content = humanReadableByteCount(Convert.ToInt64(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["traffic_out"])) + "/20G";
             JObject lasterrorjson = JObject.Parse(operatedevice.instance.dic[operatedevice.instance.devicestr[listBox.SelectedIndex]]["GetLastError"]);
             // A missing error field still formats, as the Unix epoch in local time (see
-            // GetNoralTime). The checks below then hide that row.
-            c_wf_flr.Content = GetNoralTime((String)lasterrorjson["c_wf_flr"]).ToString();
-            pt_dt_flr.Content = GetNoralTime((String)lasterrorjson["pt_dt_flr"]).ToString();
-            c_srv_flr.Content = GetNoralTime((String)lasterrorjson["c_srv_flr"]).ToString();
+            // GetNormalTime). The checks below then hide that row.
+            c_wf_flr.Content = GetNormalTime((String)lasterrorjson["c_wf_flr"]).ToString();
+            pt_dt_flr.Content = GetNormalTime((String)lasterrorjson["pt_dt_flr"]).ToString();
+            c_srv_flr.Content = GetNormalTime((String)lasterrorjson["c_srv_flr"]).ToString();
             // Flags are set for this device alone, so a row hidden for one device shows for the next
             // device that has the time.
             expwfesta = 0;
@@ -303,7 +303,7 @@ namespace obrovik
         /// </summary>
         /// <param name="now"></param>
         /// <returns></returns>
-        private DateTime GetNoralTime(string now)
+        private DateTime GetNormalTime(string now)
         {
             // The epoch is converted to local time first, so the returned time is already local.
             System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)); // 当地时区
@@ -613,25 +613,25 @@ namespace obrovik
         /// <param name="e"></param>
         private void changelanguage(object sender, RoutedEventArgs e)
         {
-            ResourceDictionary re = new ResourceDictionary();
+            ResourceDictionary languagedictionary = new ResourceDictionary();
             // Toggles between the two languages. Any value other than "ZH" switches to Chinese.
             if (parentform._currentLan == "ZH")
             {
-                re.Source = new Uri("Resources\\Language\\EN.xaml", UriKind.Relative);
+                languagedictionary.Source = new Uri("Resources\\Language\\EN.xaml", UriKind.Relative);
                 appconfigtool.UpdateSettingString("language", "EN");
                 parentform._currentLan = "EN";
                 parentform.fobg.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/guideEN.png"));
             }
             else
             {
-                re.Source = new Uri("Resources\\Language\\ZH.xaml", UriKind.Relative);
+                languagedictionary.Source = new Uri("Resources\\Language\\ZH.xaml", UriKind.Relative);
                 appconfigtool.UpdateSettingString("language", "ZH");
                 parentform._currentLan = "ZH";
                 parentform.fobg.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/guide.png"));
             }
             // Assumes merged dictionary 0 is the language dictionary. Replacing it updates every
             // DynamicResource, such as "nothing".
-            Application.Current.Resources.MergedDictionaries[0] = re;
+            Application.Current.Resources.MergedDictionaries[0] = languagedictionary;
             // Rebuilds the list because its labels were created from TryFindResource text and do
             // not follow the dictionary change.
             ncrefresh();
@@ -813,24 +813,24 @@ namespace obrovik
             int count10 = 0;
             // Each record ends with '}'. Braces, quotes, CR, LF and tabs are stripped, leaving
             // comma-separated text.
-            String[] strall = operatedevice.instance.sb.ToString().Split('}');
-            foreach (String ts in strall)
+            String[] records = operatedevice.instance.sb.ToString().Split('}');
+            foreach (String ts in records)
             {
-                String tempsstr = Regex.Replace(ts.Trim(), "[{\"\r\n\t]", "");
-                if ("".Equals(tempsstr))
+                String record = Regex.Replace(ts.Trim(), "[{\"\r\n\t]", "");
+                if ("".Equals(record))
                 {
                     continue;
                 }
-                String[] s1 = tempsstr.Split(',');
-                String[] s2 = s1[1].Split(':');
+                String[] parts = record.Split(',');
+                String[] fieldpair = parts[1].Split(':');
                 // The second part is "fieldN:value". Skipping 5 characters leaves N, and only 1 to
                 // 10 are charted.
-                int fieldnum = Convert.ToInt32(s2[0].Substring(5));
+                int fieldnum = Convert.ToInt32(fieldpair[0].Substring(5));
                 // The first 11 characters of the first part are skipped as a fixed-width prefix
                 // before the timestamp.
                 // 'T' and 'Z' become spaces so Convert.ToDateTime accepts the ISO form, and the
                 // time is shifted forward 8 hours. Unparsable dates skip the record.
-                String tempdate = (Regex.Replace(s1[0].Substring(11), "[TZ]", " ")).TrimEnd(' ');
+                String tempdate = (Regex.Replace(parts[0].Substring(11), "[TZ]", " ")).TrimEnd(' ');
                 DateTime dt = new DateTime();
                 try
                 {
@@ -840,219 +840,219 @@ namespace obrovik
                 {
                     continue;
                 }
-                double a11 = Double.Parse(s2[1]);
-                KeyValuePair<DateTime, double> dou = new KeyValuePair<DateTime, double>(dt, a11);
+                double value = Double.Parse(fieldpair[1]);
+                KeyValuePair<DateTime, double> point = new KeyValuePair<DateTime, double>(dt, value);
                 switch (fieldnum)
                 {
                     case 1:
                         {
-                            valueList1.Add(dou);
+                            valueList1.Add(point);
                             // The first point of a field sets start, min and max. Every later
                             // point moves end and widens min and max, so records are expected in
                             // time order.
                             if (count1 == 0)
                             {
                                 start1 = dt;
-                                min1 = Double.Parse(s2[1]);
-                                max1 = Double.Parse(s2[1]);
+                                min1 = Double.Parse(fieldpair[1]);
+                                max1 = Double.Parse(fieldpair[1]);
                             }
                             end1 = dt;
-                            if (a11 < min1)
+                            if (value < min1)
                             {
-                                min1 = Double.Parse(s2[1]);
+                                min1 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max1)
+                            if (value > max1)
                             {
-                                max1 = Double.Parse(s2[1]);
+                                max1 = Double.Parse(fieldpair[1]);
                             }
                             count1++;
                             break;
                         }
                     case 2:
                         {
-                            valueList2.Add(dou);
+                            valueList2.Add(point);
                             if (count2 == 0)
                             {
                                 start2 = dt;
-                                min2 = Double.Parse(s2[1]);
-                                max2 = Double.Parse(s2[1]);
+                                min2 = Double.Parse(fieldpair[1]);
+                                max2 = Double.Parse(fieldpair[1]);
                             }
                             end2 = dt;
-                            if (a11 < min2)
+                            if (value < min2)
                             {
-                                min2 = Double.Parse(s2[1]);
+                                min2 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max2)
+                            if (value > max2)
                             {
-                                max2 = Double.Parse(s2[1]);
+                                max2 = Double.Parse(fieldpair[1]);
                             }
                             count2++;
                             break;
                         }
                     case 3:
                         {
-                            valueList3.Add(dou);
+                            valueList3.Add(point);
                             if (count3 == 0)
                             {
                                 start3 = dt;
-                                min3 = Double.Parse(s2[1]);
-                                max3 = Double.Parse(s2[1]);
+                                min3 = Double.Parse(fieldpair[1]);
+                                max3 = Double.Parse(fieldpair[1]);
                             }
                             end3 = dt;
-                            if (a11 < min3)
+                            if (value < min3)
                             {
-                                min3 = Double.Parse(s2[1]);
+                                min3 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max3)
+                            if (value > max3)
                             {
-                                max3 = Double.Parse(s2[1]);
+                                max3 = Double.Parse(fieldpair[1]);
                             }
                             count3++;
                             break;
                         }
                     case 4:
                         {
-                            valueList4.Add(dou);
+                            valueList4.Add(point);
                             if (count4 == 0)
                             {
                                 start4 = dt;
-                                min4 = Double.Parse(s2[1]);
-                                max4 = Double.Parse(s2[1]);
+                                min4 = Double.Parse(fieldpair[1]);
+                                max4 = Double.Parse(fieldpair[1]);
                             }
                             end4 = dt;
-                            if (a11 < min4)
+                            if (value < min4)
                             {
-                                min4 = Double.Parse(s2[1]);
+                                min4 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max4)
+                            if (value > max4)
                             {
-                                max4 = Double.Parse(s2[1]);
+                                max4 = Double.Parse(fieldpair[1]);
                             }
                             count4++;
                             break;
                         }
                     case 5:
                         {
-                            valueList5.Add(dou);
+                            valueList5.Add(point);
                             if (count5 == 0)
                             {
                                 start5 = dt;
-                                min5 = Double.Parse(s2[1]);
-                                max5 = Double.Parse(s2[1]);
+                                min5 = Double.Parse(fieldpair[1]);
+                                max5 = Double.Parse(fieldpair[1]);
                             }
                             end5 = dt;
-                            if (a11 < min5)
+                            if (value < min5)
                             {
-                                min5 = Double.Parse(s2[1]);
+                                min5 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max5)
+                            if (value > max5)
                             {
-                                max5 = Double.Parse(s2[1]);
+                                max5 = Double.Parse(fieldpair[1]);
                             }
                             count5++;
                             break;
                         }
                     case 6:
                         {
-                            valueList6.Add(dou);
+                            valueList6.Add(point);
                             if (count6 == 0)
                             {
                                 start6 = dt;
-                                min6 = Double.Parse(s2[1]);
-                                max6 = Double.Parse(s2[1]);
+                                min6 = Double.Parse(fieldpair[1]);
+                                max6 = Double.Parse(fieldpair[1]);
                             }
                             end6 = dt;
-                            if (a11 < min6)
+                            if (value < min6)
                             {
-                                min6 = Double.Parse(s2[1]);
+                                min6 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max6)
+                            if (value > max6)
                             {
-                                max6 = Double.Parse(s2[1]);
+                                max6 = Double.Parse(fieldpair[1]);
                             }
                             count6++;
                             break;
                         }
                     case 7:
                         {
-                            valueList7.Add(dou);
+                            valueList7.Add(point);
                             if (count7 == 0)
                             {
                                 start7 = dt;
-                                min7 = Double.Parse(s2[1]);
-                                max7 = Double.Parse(s2[1]);
+                                min7 = Double.Parse(fieldpair[1]);
+                                max7 = Double.Parse(fieldpair[1]);
                             }
                             end7 = dt;
-                            if (a11 < min7)
+                            if (value < min7)
                             {
-                                min7 = Double.Parse(s2[1]);
+                                min7 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max7)
+                            if (value > max7)
                             {
-                                max7 = Double.Parse(s2[1]);
+                                max7 = Double.Parse(fieldpair[1]);
                             }
                             count7++;
                             break;
                         }
                     case 8:
                         {
-                            valueList8.Add(dou);
+                            valueList8.Add(point);
                             if (count8 == 0)
                             {
                                 start8 = dt;
-                                min8 = Double.Parse(s2[1]);
-                                max8 = Double.Parse(s2[1]);
+                                min8 = Double.Parse(fieldpair[1]);
+                                max8 = Double.Parse(fieldpair[1]);
                             }
                             end8 = dt;
-                            if (a11 < min8)
+                            if (value < min8)
                             {
-                                min8 = Double.Parse(s2[1]);
+                                min8 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max8)
+                            if (value > max8)
                             {
-                                max8 = Double.Parse(s2[1]);
+                                max8 = Double.Parse(fieldpair[1]);
                             }
                             count8++;
                             break;
                         }
                     case 9:
                         {
-                            valueList9.Add(dou);
+                            valueList9.Add(point);
                             if (count9 == 0)
                             {
                                 start9 = dt;
-                                min9 = Double.Parse(s2[1]);
-                                max9 = Double.Parse(s2[1]);
+                                min9 = Double.Parse(fieldpair[1]);
+                                max9 = Double.Parse(fieldpair[1]);
                             }
                             end9 = dt;
-                            if (a11 < min9)
+                            if (value < min9)
                             {
-                                min9 = Double.Parse(s2[1]);
+                                min9 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max9)
+                            if (value > max9)
                             {
-                                max9 = Double.Parse(s2[1]);
+                                max9 = Double.Parse(fieldpair[1]);
                             }
                             count9++;
                             break;
                         }
                     case 10:
                         {
-                            valueList10.Add(dou);
+                            valueList10.Add(point);
                             if (count10 == 0)
                             {
                                 start10 = dt;
-                                min10 = Double.Parse(s2[1]);
-                                max10 = Double.Parse(s2[1]);
+                                min10 = Double.Parse(fieldpair[1]);
+                                max10 = Double.Parse(fieldpair[1]);
                             }
                             end10 = dt;
-                            if (a11 < min10)
+                            if (value < min10)
                             {
-                                min10 = Double.Parse(s2[1]);
+                                min10 = Double.Parse(fieldpair[1]);
                             }
-                            if (a11 > max10)
+                            if (value > max10)
                             {
-                                max10 = Double.Parse(s2[1]);
+                                max10 = Double.Parse(fieldpair[1]);
                             }
                             count10++;
                             break;
@@ -1127,9 +1127,9 @@ namespace obrovik
                     ((JObject)postactivejson["channel"]).Remove("metadata");
                     // Line breaks and tabs are removed and quotes are backslash-escaped, so the
                     // JSON travels as one escaped string.
-                    string out3 = Regex.Replace(postactivejson.ToString(), "[\r\n\t]", "");
-                    out3 = Regex.Replace(out3, @"[""]", "\\\"");
-                    string activeret = operatedevice.instance.writeActivateData(out3, operatedevice.instance.devicestr[listBox.SelectedIndex]);
+                    string activatedata = Regex.Replace(postactivejson.ToString(), "[\r\n\t]", "");
+                    activatedata = Regex.Replace(activatedata, @"[""]", "\\\"");
+                    string activeret = operatedevice.instance.writeActivateData(activatedata, operatedevice.instance.devicestr[listBox.SelectedIndex]);
                     // An empty device reply shows no message at all.
                     if (!"".Equals(activeret))
                     {

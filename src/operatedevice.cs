@@ -473,25 +473,25 @@ namespace obrovik
                                 foreach (string a in sb.ToString().Split(new char[] { '}' }))
                                 {
                                     string linestr = "";
-                                    string stra = Regex.Replace(a.Trim(), "[{\"\r\n\t]", "");
-                                    if (!"".Equals(stra))
+                                    string record = Regex.Replace(a.Trim(), "[{\"\r\n\t]", "");
+                                    if (!"".Equals(record))
                                     {
-                                        string[] arr = stra.Split(',');
-                                        string timestr = Regex.Replace(arr[0].Substring(11), "[TZ]", " ").TrimEnd(' ');
-                                        DateTime DT = new DateTime();
+                                        string[] parts = record.Split(',');
+                                        string timestr = Regex.Replace(parts[0].Substring(11), "[TZ]", " ").TrimEnd(' ');
+                                        DateTime time = new DateTime();
                                         try
                                         {
-                                            DT = Convert.ToDateTime(timestr).AddHours(8);
+                                            time = Convert.ToDateTime(timestr).AddHours(8);
                                         }
                                         catch (Exception)
                                         {
                                         }
-                                        linestr = linestr + DT + ",";
-                                        string[] tmparr = arr[1].Split(':');
-                                        int fieldindex = Convert.ToInt32(tmparr[0].Substring(5));
-                                        string[] tmparr1 = new string[10];
-                                        tmparr1[fieldindex - 1] = tmparr[1];
-                                        linestr += string.Join(",", tmparr1);
+                                        linestr = linestr + time + ",";
+                                        string[] fieldpair = parts[1].Split(':');
+                                        int fieldindex = Convert.ToInt32(fieldpair[0].Substring(5));
+                                        string[] fieldvalues = new string[10];
+                                        fieldvalues[fieldindex - 1] = fieldpair[1];
+                                        linestr += string.Join(",", fieldvalues);
                                         mySw.WriteLine(linestr);
                                     }
                                 }
