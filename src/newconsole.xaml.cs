@@ -814,9 +814,9 @@ namespace obrovik
             // Each record ends with '}'. Braces, quotes, CR, LF and tabs are stripped, leaving
             // comma-separated text.
             String[] records = operatedevice.instance.sb.ToString().Split('}');
-            foreach (String ts in records)
+            foreach (String rawrecord in records)
             {
-                String record = Regex.Replace(ts.Trim(), "[{\"\r\n\t]", "");
+                String record = Regex.Replace(rawrecord.Trim(), "[{\"\r\n\t]", "");
                 if ("".Equals(record))
                 {
                     continue;
@@ -825,16 +825,16 @@ namespace obrovik
                 String[] fieldpair = parts[1].Split(':');
                 // The second part is "fieldN:value". Skipping 5 characters leaves N, and only 1 to
                 // 10 are charted.
-                int fieldnum = Convert.ToInt32(fieldpair[0].Substring(5));
+                int fieldindex = Convert.ToInt32(fieldpair[0].Substring(5));
                 // The first 11 characters of the first part are skipped as a fixed-width prefix
                 // before the timestamp.
                 // 'T' and 'Z' become spaces so Convert.ToDateTime accepts the ISO form, and the
                 // time is shifted forward 8 hours. Unparsable dates skip the record.
-                String tempdate = (Regex.Replace(parts[0].Substring(11), "[TZ]", " ")).TrimEnd(' ');
+                String timestr = (Regex.Replace(parts[0].Substring(11), "[TZ]", " ")).TrimEnd(' ');
                 DateTime dt = new DateTime();
                 try
                 {
-                    dt = Convert.ToDateTime(tempdate).AddHours(8);
+                    dt = Convert.ToDateTime(timestr).AddHours(8);
                 }
                 catch (Exception e)
                 {
@@ -842,7 +842,7 @@ namespace obrovik
                 }
                 double value = Double.Parse(fieldpair[1]);
                 KeyValuePair<DateTime, double> point = new KeyValuePair<DateTime, double>(dt, value);
-                switch (fieldnum)
+                switch (fieldindex)
                 {
                     case 1:
                         {

@@ -470,23 +470,23 @@ namespace obrovik
                             {
                                 string fieldtitle = "时间," + dic[expportstr]["field1"] + "," + dic[expportstr]["field2"] + "," + dic[expportstr]["field3"] + "," + dic[expportstr]["field4"] + "," + dic[expportstr]["field5"] + "," + dic[expportstr]["field6"] + "," + dic[expportstr]["field7"] + "," + dic[expportstr]["field8"] + "," + dic[expportstr]["field9"] + "," + dic[expportstr]["field10"];
                                 mySw.WriteLine(fieldtitle);
-                                foreach (string a in sb.ToString().Split(new char[] { '}' }))
+                                foreach (string rawrecord in sb.ToString().Split(new char[] { '}' }))
                                 {
                                     string linestr = "";
-                                    string record = Regex.Replace(a.Trim(), "[{\"\r\n\t]", "");
+                                    string record = Regex.Replace(rawrecord.Trim(), "[{\"\r\n\t]", "");
                                     if (!"".Equals(record))
                                     {
                                         string[] parts = record.Split(',');
                                         string timestr = Regex.Replace(parts[0].Substring(11), "[TZ]", " ").TrimEnd(' ');
-                                        DateTime time = new DateTime();
+                                        DateTime dt = new DateTime();
                                         try
                                         {
-                                            time = Convert.ToDateTime(timestr).AddHours(8);
+                                            dt = Convert.ToDateTime(timestr).AddHours(8);
                                         }
                                         catch (Exception)
                                         {
                                         }
-                                        linestr = linestr + time + ",";
+                                        linestr = linestr + dt + ",";
                                         string[] fieldpair = parts[1].Split(':');
                                         int fieldindex = Convert.ToInt32(fieldpair[0].Substring(5));
                                         string[] fieldvalues = new string[10];
