@@ -853,17 +853,17 @@ namespace obrovik
                             if (count1 == 0)
                             {
                                 start1 = dt;
-                                min1 = Double.Parse(fieldpair[1]);
-                                max1 = Double.Parse(fieldpair[1]);
+                                min1 = value;
+                                max1 = value;
                             }
                             end1 = dt;
                             if (value < min1)
                             {
-                                min1 = Double.Parse(fieldpair[1]);
+                                min1 = value;
                             }
                             if (value > max1)
                             {
-                                max1 = Double.Parse(fieldpair[1]);
+                                max1 = value;
                             }
                             count1++;
                             break;
@@ -874,17 +874,17 @@ namespace obrovik
                             if (count2 == 0)
                             {
                                 start2 = dt;
-                                min2 = Double.Parse(fieldpair[1]);
-                                max2 = Double.Parse(fieldpair[1]);
+                                min2 = value;
+                                max2 = value;
                             }
                             end2 = dt;
                             if (value < min2)
                             {
-                                min2 = Double.Parse(fieldpair[1]);
+                                min2 = value;
                             }
                             if (value > max2)
                             {
-                                max2 = Double.Parse(fieldpair[1]);
+                                max2 = value;
                             }
                             count2++;
                             break;
@@ -895,17 +895,17 @@ namespace obrovik
                             if (count3 == 0)
                             {
                                 start3 = dt;
-                                min3 = Double.Parse(fieldpair[1]);
-                                max3 = Double.Parse(fieldpair[1]);
+                                min3 = value;
+                                max3 = value;
                             }
                             end3 = dt;
                             if (value < min3)
                             {
-                                min3 = Double.Parse(fieldpair[1]);
+                                min3 = value;
                             }
                             if (value > max3)
                             {
-                                max3 = Double.Parse(fieldpair[1]);
+                                max3 = value;
                             }
                             count3++;
                             break;
@@ -916,17 +916,17 @@ namespace obrovik
                             if (count4 == 0)
                             {
                                 start4 = dt;
-                                min4 = Double.Parse(fieldpair[1]);
-                                max4 = Double.Parse(fieldpair[1]);
+                                min4 = value;
+                                max4 = value;
                             }
                             end4 = dt;
                             if (value < min4)
                             {
-                                min4 = Double.Parse(fieldpair[1]);
+                                min4 = value;
                             }
                             if (value > max4)
                             {
-                                max4 = Double.Parse(fieldpair[1]);
+                                max4 = value;
                             }
                             count4++;
                             break;
@@ -937,17 +937,17 @@ namespace obrovik
                             if (count5 == 0)
                             {
                                 start5 = dt;
-                                min5 = Double.Parse(fieldpair[1]);
-                                max5 = Double.Parse(fieldpair[1]);
+                                min5 = value;
+                                max5 = value;
                             }
                             end5 = dt;
                             if (value < min5)
                             {
-                                min5 = Double.Parse(fieldpair[1]);
+                                min5 = value;
                             }
                             if (value > max5)
                             {
-                                max5 = Double.Parse(fieldpair[1]);
+                                max5 = value;
                             }
                             count5++;
                             break;
@@ -958,17 +958,17 @@ namespace obrovik
                             if (count6 == 0)
                             {
                                 start6 = dt;
-                                min6 = Double.Parse(fieldpair[1]);
-                                max6 = Double.Parse(fieldpair[1]);
+                                min6 = value;
+                                max6 = value;
                             }
                             end6 = dt;
                             if (value < min6)
                             {
-                                min6 = Double.Parse(fieldpair[1]);
+                                min6 = value;
                             }
                             if (value > max6)
                             {
-                                max6 = Double.Parse(fieldpair[1]);
+                                max6 = value;
                             }
                             count6++;
                             break;
@@ -979,17 +979,17 @@ namespace obrovik
                             if (count7 == 0)
                             {
                                 start7 = dt;
-                                min7 = Double.Parse(fieldpair[1]);
-                                max7 = Double.Parse(fieldpair[1]);
+                                min7 = value;
+                                max7 = value;
                             }
                             end7 = dt;
                             if (value < min7)
                             {
-                                min7 = Double.Parse(fieldpair[1]);
+                                min7 = value;
                             }
                             if (value > max7)
                             {
-                                max7 = Double.Parse(fieldpair[1]);
+                                max7 = value;
                             }
                             count7++;
                             break;
@@ -1000,17 +1000,17 @@ namespace obrovik
                             if (count8 == 0)
                             {
                                 start8 = dt;
-                                min8 = Double.Parse(fieldpair[1]);
-                                max8 = Double.Parse(fieldpair[1]);
+                                min8 = value;
+                                max8 = value;
                             }
                             end8 = dt;
                             if (value < min8)
                             {
-                                min8 = Double.Parse(fieldpair[1]);
+                                min8 = value;
                             }
                             if (value > max8)
                             {
-                                max8 = Double.Parse(fieldpair[1]);
+                                max8 = value;
                             }
                             count8++;
                             break;
@@ -1021,17 +1021,17 @@ namespace obrovik
                             if (count9 == 0)
                             {
                                 start9 = dt;
-                                min9 = Double.Parse(fieldpair[1]);
-                                max9 = Double.Parse(fieldpair[1]);
+                                min9 = value;
+                                max9 = value;
                             }
                             end9 = dt;
                             if (value < min9)
                             {
-                                min9 = Double.Parse(fieldpair[1]);
+                                min9 = value;
                             }
                             if (value > max9)
                             {
-                                max9 = Double.Parse(fieldpair[1]);
+                                max9 = value;
                             }
                             count9++;
                             break;
@@ -1042,17 +1042,17 @@ namespace obrovik
                             if (count10 == 0)
                             {
                                 start10 = dt;
-                                min10 = Double.Parse(fieldpair[1]);
-                                max10 = Double.Parse(fieldpair[1]);
+                                min10 = value;
+                                max10 = value;
                             }
                             end10 = dt;
                             if (value < min10)
                             {
-                                min10 = Double.Parse(fieldpair[1]);
+                                min10 = value;
                             }
                             if (value > max10)
                             {
-                                max10 = Double.Parse(fieldpair[1]);
+                                max10 = value;
                             }
                             count10++;
                             break;
