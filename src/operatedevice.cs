@@ -45,7 +45,7 @@ namespace obrovik
             totalcount = 0;
             sb.Clear();
         }
-        private void releasesp() //关闭还开着的串口（命令没等到应答，或应答无法解析），复位命令状态
+        private void releasesp() //关闭串口，复位命令状态（应答收完、命令没等到应答或应答无法解析时）
         {
             sp.Close();
             commandtype = 0;
@@ -500,10 +500,7 @@ namespace obrovik
                             {
                                 mySw.Close(); //写入出错时也关闭文件
                             }
-                            sp.Close();
-                            commandtype = 0;
-                            returnjsonstr = "";
-                            returnsplitindex = 0;
+                            releasesp();
                             this.parentform.newconsolepage.completeexpcsv();
                         }
                     }
@@ -528,10 +525,7 @@ namespace obrovik
                             totalcount = (Int32)jo["save_data_sum"] + 2;
                             if (totalcount == 2)
                             {
-                                sp.Close();
-                                commandtype = 0;
-                                returnjsonstr = "";
-                                returnsplitindex = 0;
+                                releasesp();
                                 this.parentform.newconsolepage.completeexpcsv();
                             }
 
@@ -550,10 +544,7 @@ namespace obrovik
                             totalcount = (Int32)jo["save_data_sum"] + 2;
                             if (totalcount == 2)
                             {
-                                sp.Close();
-                                commandtype = 0;
-                                returnjsonstr = "";
-                                returnsplitindex = 0;
+                                releasesp();
                                 this.parentform.newconsolepage.completeexpcsv();
                             }
                         }
@@ -581,10 +572,7 @@ namespace obrovik
                         sb.Append(str);
                         if (returnsplitindex == totalcount)
                         {
-                            sp.Close();
-                            commandtype = 0;
-                            returnjsonstr = "";
-                            returnsplitindex = 0;
+                            releasesp();
                             parentform.newconsolepage.openchartwindow();
                         }
                     }
@@ -609,10 +597,7 @@ namespace obrovik
                             totalcount = (Int32)jo["save_data_sum"] + 2;
                             if (totalcount == 2)
                             {
-                                sp.Close();
-                                commandtype = 0;
-                                returnjsonstr = "";
-                                returnsplitindex = 0;
+                                releasesp();
                                 parentform.newconsolepage.openchartwindow();
                             }
 
@@ -631,10 +616,7 @@ namespace obrovik
                             totalcount = (Int32)jo["save_data_sum"] + 2;
                             if (totalcount == 2)
                             {
-                                sp.Close();
-                                commandtype = 0;
-                                returnjsonstr = "";
-                                returnsplitindex = 0;
+                                releasesp();
                                 parentform.newconsolepage.openchartwindow();
                             }
                         }
@@ -726,10 +708,7 @@ namespace obrovik
                             devicestr.Add(this.str[portindex]);
                         }
                         projsonlist.Add(returnjsonstr);
-                        sp.Close();
-                        commandtype = 0;
-                        returnjsonstr = "";
-                        returnsplitindex = 0;
+                        releasesp();
                         this.parentform.newconsolepage.completesetwifi(projsonlist[0]);
                     }
                 }
